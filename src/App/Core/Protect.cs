@@ -62,7 +62,7 @@ namespace Crimson.Netgraph.Sys
                 return;
             }
 
-            bool loss = st.Current <= 0;
+            bool loss = s.Lost;
             _ping.Text = loss ? "LOSS" : ((int)st.Current).ToString();
             _ping.Foreground = Kit.Ui.B(st.Color);
             _unit.Visibility = loss ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;

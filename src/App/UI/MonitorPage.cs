@@ -187,8 +187,9 @@ namespace Crimson.Netgraph.UI
 
             var samples = State.Mon.Snapshot();
             bool has = samples.Count > 0;
-            _ping.Text = !has ? "—" : (st.Current > 0 ? ((int)st.Current).ToString() : "LOSS");
-            _ping.Foreground = Kit.Ui.B(st.Current > 0 || !has ? "#FFFFFF" : "#FF2D4B");
+            bool lost = has && (s ?? samples[samples.Count - 1]).Lost;
+            _ping.Text = !has ? "—" : (!lost ? ((int)st.Current).ToString() : "LOSS");
+            _ping.Foreground = Kit.Ui.B(!lost ? "#FFFFFF" : "#FF2D4B");
             _quality.Text = st.Quality.ToUpperInvariant();
             _quality.Foreground = Kit.Ui.B(st.Color);
             _badge.BorderBrush = Kit.Ui.B(st.Color);
