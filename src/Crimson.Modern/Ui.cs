@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -32,8 +31,7 @@ namespace Crimson.Kit
         }
         public static TextBlock Title(string text, double size = 22)
         {
-            var t = new TextBlock { Text = text.ToUpperInvariant(), FontSize = size, FontWeight = FontWeights.Bold, FontFamily = Display, Foreground = Brushes.White };
-            return t;
+            return new TextBlock { Text = text.ToUpperInvariant(), FontSize = size, FontWeight = FontWeights.Bold, FontFamily = Display, Foreground = Brushes.White };
         }
         public static TextBlock Kicker(string text)
         {
@@ -100,7 +98,7 @@ namespace Crimson.Kit
 
         public static Border Badge(string text, string color, bool filled = false)
         {
-            var b = new Border {
+            return new Border {
                 CornerRadius = new CornerRadius(6),
                 Padding = new Thickness(8, 2, 8, 2),
                 BorderThickness = new Thickness(1),
@@ -109,7 +107,6 @@ namespace Crimson.Kit
                 VerticalAlignment = VerticalAlignment.Center,
                 Child = new TextBlock { Text = text, FontSize = 10.5, FontWeight = FontWeights.SemiBold, Foreground = filled ? Brushes.White : B(color) }
             };
-            return b;
         }
 
         // ---------------- Fields ----------------

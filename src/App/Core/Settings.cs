@@ -1,10 +1,8 @@
 using System;
-using System.IO;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
 using Crimson.Netgraph.Core;
-using Crimson.Netgraph.Sys;
 
 namespace Crimson.Netgraph.App
 {

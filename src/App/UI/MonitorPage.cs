@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -38,7 +37,7 @@ namespace Crimson.Netgraph.UI
                 FontFamily = Kit.Ui.Display,
                 FontSize = 64,
                 FontWeight = FontWeights.Bold,
-                Foreground = System.Windows.Media.Brushes.White,
+                Foreground = Brushes.White,
             };
             row.Children.Add(_ping);
             row.Children.Add(new TextBlock
@@ -63,7 +62,7 @@ namespace Crimson.Netgraph.UI
                 FontSize = 15,
                 FontWeight = FontWeights.Bold,
                 Foreground = Kit.Ui.B("#8A93AD"),
-                HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
+                HorizontalAlignment = HorizontalAlignment.Center,
             };
             _badge = new Border
             {
@@ -149,7 +148,7 @@ namespace Crimson.Netgraph.UI
                 FontFamily = Kit.Ui.Display,
                 FontSize = 22,
                 FontWeight = FontWeights.Bold,
-                Foreground = System.Windows.Media.Brushes.White,
+                Foreground = Brushes.White,
             };
             row.Children.Add(value);
             if (unit.Length > 0)
